@@ -19,10 +19,7 @@ namespace ConsoleSNCheck.Tests
             {
                 File.WriteAllText(Path.Combine(sDmiDir, "product_serial"), serial + "\n");
             }
-            if (fixpackFile != null)
-            {
-                File.WriteAllText(Path.Combine(sFolder, fixpackFile), fixpackText);
-            }
+            File.WriteAllText(Path.Combine(sFolder, fixpackFile), fixpackText);
 
             ProcessStartInfo psi = new ProcessStartInfo("dotnet") { WorkingDirectory = sFolder };
             psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ConsoleSNCheck.dll"));
