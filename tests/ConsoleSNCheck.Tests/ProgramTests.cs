@@ -42,6 +42,8 @@ namespace ConsoleSNCheck.Tests
         [InlineData("A200~-", "A1000", 0)]          // open end
         [InlineData("-~A100", "0", 0)]              // open start
         [InlineData("B1~B5;A10~A100", "A99", 0)]    // found in the second range
+        [InlineData("A100~A200;", "A250", 1)]       // an empty piece after the last semicolon
+        [InlineData("A100~A200\r\n", "A250", 1)]    // the line break is no part of the end
         public void TxtRangesDecideTheSerial(string ranges, string serial, int expected)
         {
             Assert.Equal(expected, Run(serial, "FixpackSN.txt", ranges));

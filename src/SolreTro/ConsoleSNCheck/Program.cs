@@ -136,7 +136,7 @@ namespace ConsoleSNCheck
 
         public static bool InSnRange(string _sn, string _snrange)
         {
-            string[] pSNRangeList = _snrange.Split(';');
+            string[] pSNRangeList = _snrange.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             string[] pSNStartEnd;
             string pSnStart;
             string pSnEnd;
