@@ -17,7 +17,7 @@ namespace ConsoleSNCheck
 
         static int Main(string[] args)
         {
-            string pModelName = string.Empty;
+            string pParaName = string.Empty;
             bool isCreated = false;
 
             string Unique_Mutex_Name = @"Global\" + Assembly.GetExecutingAssembly().GetName().Name;
@@ -39,12 +39,12 @@ namespace ConsoleSNCheck
 
             if (args.Length > 0)
             {
-                pModelName = args[0];
+                pParaName = args[0];
             }
 
             int nRet;
 
-            if (pModelName == sParaCSV)
+            if (pParaName == sParaCSV)
             {
                 // Read text and CSV by SN
                 nRet = SNCheckCSV();
