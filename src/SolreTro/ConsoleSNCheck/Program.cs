@@ -179,8 +179,7 @@ namespace ConsoleSNCheck
         public static int SNCheck()
         {
 
-            string SN = string.Empty;
-            SN = Program.GetSN();
+            string SN = Program.GetSN();
 
             // no SN( emtpy SN )
             if (SN == sALUSN)
@@ -189,11 +188,9 @@ namespace ConsoleSNCheck
             }
 
             // AU text path
-            string Path = string.Empty;
-            Path = System.IO.Directory.GetCurrentDirectory();
+            string Path = System.IO.Directory.GetCurrentDirectory();
 
-            string AU_text = string.Empty;
-            AU_text = System.IO.Path.Combine(Path, sFixpackTXT);
+            string AU_text = System.IO.Path.Combine(Path, sFixpackTXT);
             if (!File.Exists(AU_text))
             {
                 return 2; //Our Update Fail
@@ -224,8 +221,7 @@ namespace ConsoleSNCheck
             /// 0: our update pass
             /// 1: out of list
             /// 2: AU file check fail
-            string SN = string.Empty;
-            SN = Program.GetSN();
+            string SN = Program.GetSN();
 
             if (SN == sALUSN)
             {
@@ -233,11 +229,9 @@ namespace ConsoleSNCheck
             }
 
             // AU text path
-            string Path = string.Empty;
-            Path = System.IO.Directory.GetCurrentDirectory();
-            string AU_CSV = string.Empty;
+            string Path = System.IO.Directory.GetCurrentDirectory();
 
-            AU_CSV = System.IO.Path.Combine(Path, sFixpackCSV);
+            string AU_CSV = System.IO.Path.Combine(Path, sFixpackCSV);
             if (!File.Exists(AU_CSV))
             {
                 return 2; //Our Update Fail
